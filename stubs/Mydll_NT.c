@@ -9,7 +9,7 @@ static int install_printer(const char *printer_name, const char *driver_name,
   const char *port_name, int silent)
 {
   gchar *folder = spool_folder();
-  gchar *record = driver_record(driver_name);
+  gchar *record = g_build_filename(folder, driver_name, NULL);
   gchar *text = g_strdup_printf("%s\n%s\n", printer_name, port_name);
   int result = 0;
   if (g_file_test(record, G_FILE_TEST_EXISTS))
