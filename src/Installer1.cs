@@ -130,9 +130,8 @@ namespace CustomActions
       // The second printer is added only after the first installed without error.
       if (nPrinterCount == 2)
       {
-        string WinDrv;
-        WinDrv = Environment.ExpandEnvironmentVariables("%WinDir%");
-        string FolderPath = Path.Combine(WinDrv, @"System32\spool\drivers\x64");
+        string WinDir = Environment.ExpandEnvironmentVariables("%WinDir%");
+        string FolderPath = Path.Combine(WinDir, @"System32\spool\drivers\x64");
         string DrvInfoFile1 = Path.Combine(FolderPath, DRIVER_CONFIG_FILE);
         // The second printer's files sit in the "3" subfolder of the x64 spool driver directory.
         // DrvInfoFile1 is the INI directly under the x64 folder.
