@@ -193,8 +193,7 @@ namespace CustomActions
       }
       // The second printer is removed only while its driver is installed, so an uninstall after a
       // one-printer install skips it.
-      bool IsInstalled = IsInstalledPrinterDriver(DRIVER_NAME);
-      if (IsInstalled == true)
+      if (IsInstalledPrinterDriver(DRIVER_NAME))
       {
         result = StartUninstall(PRINTER_NAME, DRIVER_NAME, PROCESSOR_NAME, MONITOR_NAME, SILENT);
         if (result != 0)
